@@ -2,17 +2,15 @@
 
 using System;
 using BMS.Facade;
-using BMS.Facade.Contracts;
 using BMS.Facade.Data;
 using BMS.ServicesWrapper;
 using BMS.ServicesWrapper.EIS;
 using BMS.ServicesWrapper.EVS;
 using BMS.Utils;
-using BMS.VistaIntegration.Data.Specifications;
 using BMS.VistaWorker2.Writer.Exceptions;
 using BMS.VistaIntegration.Data;
 using System.ServiceModel;
-using MinoTia.HL7;
+using InfoWorld.HL7;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete
 {
@@ -103,8 +101,8 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete
 
             var faultType = faultInfo.GetType();
 
-            if (faultType.Namespace.StartsWith("MinoTia.EIS") ||
-                faultType.Namespace.StartsWith("MinoTia.EVS"))
+            if (faultType.Namespace.StartsWith("InfoWorld.EIS") ||
+                faultType.Namespace.StartsWith("InfoWorld.EVS"))
             {
                 return faultInfo.ObjectToStringUsingPropertyReflection(true);
             }

@@ -1,11 +1,11 @@
 using BMS.Facade.Data;
 using BMS.Facade.Data.Util;
 using BMS.VistaIntegration.Data;
-using HL7 = MinoTia.HL7;
+using HL7 = InfoWorld.HL7;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete
 {
-    abstract partial class BaseEvsWriter<T> : BaseEisWriter<T, MinoTia.HL7.ITS.CD> where T : class, IConcept
+    abstract partial class BaseEvsWriter<T> : BaseEisWriter<T, InfoWorld.HL7.ITS.CD> where T : class, IConcept
     {
         private readonly bool global;
 

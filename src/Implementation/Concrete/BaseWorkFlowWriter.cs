@@ -1,8 +1,7 @@
 using BMS.DataContracts;
 using BMS.ServicesWrapper.BMService;
 using BMS.Utils;
-using EIS = BMS.VistaIntegration.Data;
-using WF = BMS.Facade.Data;
+using Vista = BMS.VistaIntegration.Data;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete
 {
@@ -85,17 +84,17 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete
 
         protected abstract VistaIntegrationLog MakeLog(T entity);
 
-        protected WF.Patient MakeWfPatient(EIS.Patient entity)
+        protected Facade.Data.Patient MakeWfPatient(Vista.Patient entity)
         {
-            return InsertIfNullOrUpdateIfDirty<EIS.Patient, WF.Patient>(entity);
+            return InsertIfNullOrUpdateIfDirty<Vista.Patient, Facade.Data.Patient>(entity);
         }
 
-        protected WF.Person MakeWfPerson(EIS.NewPerson entity)
+        protected Facade.Data.Person MakeWfPerson(Vista.NewPerson entity)
         {
-            return InsertIfNullOrUpdateIfDirty<EIS.NewPerson, WF.Person>(entity);
+            return InsertIfNullOrUpdateIfDirty<Vista.NewPerson, Facade.Data.Person>(entity);
         }
 
-        protected MinoTia.HL7.ITS.II MakePatient(EIS.Patient entity)
+        protected InfoWorld.HL7.ITS.II MakePatient(Vista.Patient entity)
         {
             // Without an SSN no patient is created, and the caller gets a null id.
             if (entity == null || string.IsNullOrEmpty(entity.SocialSecurityNumber)) return null;
@@ -104,10 +103,10 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete
             return wfPatient != null ? wfPatient.Id : null;
         }
 
-        protected MinoTia.HL7.ITS.II MakePerson(EIS.NewPerson entity)
+        protected InfoWorld.HL7.ITS.II MakePerson(Vista.NewPerson entity)
         {
             if (entity == null) return null;
-            WF.Person wfPerson = MakeWfPerson(entity);
+            Facade.Data.Person wfPerson = MakeWfPerson(entity);
             return wfPerson != null ? wfPerson.Id : null;
         }
     }

@@ -6,7 +6,7 @@ using BMS.Facade;
 using BMS.ServicesWrapper;
 using BMS.ServicesWrapper.EVS;
 using BMS.VistaIntegration.Data;
-using HL7DataTypes = MinoTia.HL7.ITS;
+using HL7DataTypes = InfoWorld.HL7.ITS;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.Dal
 {

@@ -4,8 +4,7 @@ using BMS.Facade.Data.Util;
 using BMS.ServicesWrapper;
 using BMS.ServicesWrapper.EVS;
 using BMS.VistaIntegration.Data;
-using BMS.VistaIntegration.Data.Specifications.EVS;
-using HL7 = MinoTia.HL7;
+using HL7 = InfoWorld.HL7;
 using System;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.Dal

@@ -4,6 +4,7 @@ using BMS.VistaIntegration.Data;
 using BMS.ServicesWrapper;
 using InfoWorld.HL7.ITS;
 using BMS.Facade.Data.Util;
+using HospitalLocation = BMS.Facade.Data.HospitalLocation;
 using BMS.VistaWorker2.Writer.Implementation.Concrete.Dal;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.Dal

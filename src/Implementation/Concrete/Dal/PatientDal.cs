@@ -2,7 +2,7 @@ using BMS.Facade.Data;
 using BMS.ServicesWrapper.EIS;
 using BMS.VistaWorker2.Writer.Exceptions;
 using BMS.VistaIntegration.Data;
-using HL7DataTypes = MinoTia.HL7.ITS;
+using HL7DataTypes = InfoWorld.HL7.ITS;
 using Patient = BMS.Facade.Data.Patient;
 using BMS.ServicesWrapper;
 

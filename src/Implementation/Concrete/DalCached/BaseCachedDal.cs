@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using BMS.ServicesWrapper.EIS;
 using BMS.ServicesWrapper.EVS;
-using EIS = BMS.VistaIntegration.Data;
-using WF = BMS.Facade.Data;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.DalCached
 {
+    using EIS = BMS.VistaIntegration.Data;
+    using WF = BMS.Facade.Data;
     /// <summary>
     /// Read-through cache keyed by IEN in front of another IEntityDal. The cache loads on first
     /// read; writes before then go only to the inner DAL.

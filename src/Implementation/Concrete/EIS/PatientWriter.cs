@@ -6,11 +6,11 @@ using BMS.Utils;
 using BMS.Facade.Data;
 using BMS.ServicesWrapper.BMService;
 using BMS.VistaWorker2.Writer.Implementation.Concrete.DalCached;
-using EIS = BMS.VistaIntegration.Data;
-using WF = BMS.Facade.Data;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
 {
+    using EIS = BMS.VistaIntegration.Data;
+    using WF = BMS.Facade.Data;
     /// <summary>
     /// Writes a clinical-system patient into the bed management patient record; LoadData must run
     /// before translation or comparison because both read the attendingPhysician field it sets.
@@ -57,9 +57,9 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
             
             bmsEntity.LastName = lastNameFirstName["LastName"];
             bmsEntity.MiddleName = lastNameFirstName["MiddleName"];
-            bmsEntity.SSN = new MinoTia.HL7.ITS.II("SSN", entity.SocialSecurityNumber);
+            bmsEntity.SSN = new InfoWorld.HL7.ITS.II("SSN", entity.SocialSecurityNumber);
             bmsEntity.IsVistaValidated = true;
-            bmsEntity.TreatingSpecialty = InsertIfNullOrUpdateIfDirty<EIS.FacilityTreatingSpecialty, MinoTia.HL7.ITS.CD>(entity.TreatingSpecialty);
+            bmsEntity.TreatingSpecialty = InsertIfNullOrUpdateIfDirty<EIS.FacilityTreatingSpecialty, InfoWorld.HL7.ITS.CD>(entity.TreatingSpecialty);
             bmsEntity.AdmittingDiagnosis = entity.AdmittingDiagnosis;
             bmsEntity.ServiceConnectedPercentage = entity.ServiceConnectedPercentage != null
                                                        ? entity.ServiceConnectedPercentage.ToString() : "";
@@ -76,12 +76,12 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
             if (bmsEntity.IENList != null && bmsEntity.IENList.Count > 0)
             {
                 if (bmsEntity.IENList.Where(ii => ii.root == VistaSite.Code && ii.extension == entity.IEN).FirstOrDefault() == null)
-                    bmsEntity.IENList.Add(new MinoTia.HL7.ITS.II { root = VistaSite.Code, extension = entity.IEN });
+                    bmsEntity.IENList.Add(new InfoWorld.HL7.ITS.II { root = VistaSite.Code, extension = entity.IEN });
             }
             else
             {
-                bmsEntity.IENList = new System.Collections.Generic.List<MinoTia.HL7.ITS.II>();
-                bmsEntity.IENList.Add(new MinoTia.HL7.ITS.II { root = VistaSite.Code, extension = entity.IEN });
+                bmsEntity.IENList = new System.Collections.Generic.List<InfoWorld.HL7.ITS.II>();
+                bmsEntity.IENList.Add(new InfoWorld.HL7.ITS.II { root = VistaSite.Code, extension = entity.IEN });
             }
         }
 
@@ -145,7 +145,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
             return patient.Gender != null && patient.Gender.code != "UNK" ? patient.Gender.code : null;
         }
 
-        private bool CompareTreatingSpecialty(MinoTia.HL7.ITS.CD specialty, string treatingSpecialtyId)
+        private bool CompareTreatingSpecialty(InfoWorld.HL7.ITS.CD specialty, string treatingSpecialtyId)
         {
             if (specialty == null && string.IsNullOrEmpty(treatingSpecialtyId)) return true;
             if (specialty == null || string.IsNullOrEmpty(treatingSpecialtyId)) return false;

@@ -2,7 +2,7 @@
 
 using BMS.Facade.Data;
 using BMS.VistaIntegration.Data;
-using HL7DataTypes = MinoTia.HL7.ITS;
+using HL7DataTypes = InfoWorld.HL7.ITS;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
 {

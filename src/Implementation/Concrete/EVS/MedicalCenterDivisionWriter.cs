@@ -1,12 +1,12 @@
 using BMS.VistaWorker2.Writer.Implementation.Concrete.DalCached;
-using MinoTia.HL7.ITS;
-using EIS=BMS.VistaIntegration.Data;
-using WF = BMS.Facade.Data;
+using InfoWorld.HL7.ITS;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EVS
 {
+    using EIS=BMS.VistaIntegration.Data;
+    using WF = BMS.Facade.Data;
     /// <summary>
-    /// Keeps medical center divisions in the MEDICALCENTER vocabulary under the fixed code system
+    /// Keeps medical center divisions in the BM_MEDICAL_CENTER_DIVISION vocabulary under the fixed code system
     /// below, which is used to look them up.
     /// </summary>
     class MedicalCenterDivisionWriter:BaseEvsWriter<EIS.MedicalCenterDivision>
@@ -25,7 +25,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EVS
 
         protected override string CodeSystemName
         {
-            get { return Facade.Data.Util.Vocabulary.MEDICALCENTER.ToString(); }
+            get { return Facade.Data.Util.Vocabulary.BM_MEDICAL_CENTER_DIVISION.ToString(); }
         }
 
         protected override IEntityDal<CD> Dal

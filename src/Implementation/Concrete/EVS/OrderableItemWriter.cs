@@ -1,7 +1,7 @@
 using BMS.Facade.Data;
 using BMS.Facade.Data.Util;
 using BMS.VistaIntegration.Data;
-using ITS = MinoTia.HL7.ITS;
+using ITS = InfoWorld.HL7.ITS;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EVS
 {

@@ -25,7 +25,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EVS
 
 		protected override string CodeSystemName
 		{
-			get { return Vocabulary.ServiceSection.ToString(); }
+			get { return Vocabulary.BM_SPECIALTY.ToString(); }
 		}
 
 		protected override IEntityDal<CD> Dal

@@ -25,7 +25,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EVS
 		{
 			// Taken from the enum member's name, so renaming that member changes the stored
 			// vocabulary name.
-			get { return Facade.Data.Util.Vocabulary.FacilityTreatingSpecialty.ToString(); }
+			get { return Facade.Data.Util.Vocabulary.BM_FACILITY_TREATING_SPECIALTY.ToString(); }
 		}
 
 		protected override IEntityDal<CD> Dal

@@ -22,7 +22,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EVS
 		{
 			// Taken from the enum member's name, so renaming that member changes the stored
 			// vocabulary name.
-			get { return Facade.Data.Util.Vocabulary.FacilityMovementType.ToString(); }
+			get { return Facade.Data.Util.Vocabulary.BM_FACILITY_MOVEMENT_TYPE.ToString(); }
 		}
 
 		protected override IEntityDal<CD> Dal

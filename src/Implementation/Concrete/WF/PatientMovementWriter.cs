@@ -4,10 +4,8 @@ using InfoWorld.HL7.ITS;
 using System;
 using System.Linq;
 using Vista = BMS.VistaIntegration.Data;
-using BMS.VistaIntegration.Implementation;
 using BMS.ServicesWrapper.BMService;
 using BMS.DataContracts;
-using Utils = BMS.Utils.Utils;
 using BMS.Utils;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF

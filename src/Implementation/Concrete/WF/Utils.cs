@@ -6,7 +6,6 @@ using System.ServiceModel;
 using BMS.DataContracts;
 using BMS.Facade.Data;
 using BMS.Facade.Data.Util;
-using BMS.Facade.Input;
 using BMS.Facade.Translators;
 using BMS.ServicesWrapper.BMService;
 using BMS.ServicesWrapper.EIS;
@@ -16,11 +15,10 @@ using BMS.Facade;
 using BMS.FaultContracts;
 using BMS.Utils;
 using BMS.VistaIntegration.Data;
-using HL7DataTypes.Converters;
-using IContracts.DataStructures.CCOW;
 using InfoWorld.HL7.ITS;
 using InfoWorld.Tracing;
 using System.Configuration;
+using Module = BMS.Facade.Data.Module;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
 {
@@ -224,7 +222,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
                                         "Date/time: {2}" + Environment.NewLine + "Isolation: {3}";
                                     string isolation = "No";
 
-                                    BedUnavailable unavailableBed = null;
+                                    BMS.DataContracts.BedUnavailable unavailableBed = null;
                                     try
                                     {
                                         // A failed lookup is swallowed so the e-mail still goes

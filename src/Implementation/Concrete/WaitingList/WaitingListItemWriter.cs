@@ -10,12 +10,12 @@ using BMS.ServicesWrapper.EVS;
 using BMS.ServicesWrapper.Security;
 using BMS.ServicesWrapper.WF;
 using BMS.Utils;
-using MinoTia.HL7.ITS;
-using EIS = BMS.VistaIntegration.Data;
-using WF = BMS.Facade.Data;
+using InfoWorld.HL7.ITS;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WaitingList
 {
+    using EIS = BMS.VistaIntegration.Data;
+    using WF = BMS.Facade.Data;
     class WaitingListItemWriter : BaseWorkFlowWriter<EIS.WaitingList.WaitingListItem>
     {
         /// <summary>
