@@ -55,6 +55,17 @@ namespace BMS.VistaWorker2.Writer.Tests
             using (var writer = Manager.MakeEntityWriter<T>()) return writer.Update(entity);
         }
 
+        /// <summary>What the writers log to the console while the action runs.</summary>
+        protected static string CaptureLog(Action action)
+        {
+            var original = Console.Out;
+            var log = new System.IO.StringWriter();
+            Console.SetOut(log);
+            try { action(); }
+            finally { Console.SetOut(original); }
+            return log.ToString();
+        }
+
         protected static CD Code(string code)
         {
             return new CD { code = code };
