@@ -6,6 +6,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.DalCached
 {
     using EIS = BMS.VistaIntegration.Data;
     using WF = BMS.Facade.Data;
+
     /// <summary>
     /// Read-through cache keyed by IEN in front of another IEntityDal. The cache loads on first
     /// read; writes before then go only to the inner DAL.

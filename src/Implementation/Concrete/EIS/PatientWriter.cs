@@ -11,6 +11,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
 {
     using EIS = BMS.VistaIntegration.Data;
     using WF = BMS.Facade.Data;
+
     /// <summary>
     /// Writes a clinical-system patient into the bed management patient record; LoadData must run
     /// before translation or comparison because both read the attendingPhysician field it sets.

@@ -5,6 +5,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EVS
 {
     using EIS=BMS.VistaIntegration.Data;
     using WF = BMS.Facade.Data;
+
     /// <summary>
     /// Keeps medical center divisions in the BM_MEDICAL_CENTER_DIVISION vocabulary under the fixed code system
     /// below, which is used to look them up.

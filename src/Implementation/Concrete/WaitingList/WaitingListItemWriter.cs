@@ -16,6 +16,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WaitingList
 {
     using EIS = BMS.VistaIntegration.Data;
     using WF = BMS.Facade.Data;
+
     class WaitingListItemWriter : BaseWorkFlowWriter<EIS.WaitingList.WaitingListItem>
     {
         /// <summary>
