@@ -73,22 +73,23 @@ namespace BMS.VistaWorker2.Writer.Tests
             Assert.Equal(removed ? "Bed_Control_Auto" : null, Store.WaitingListItems.Single().LastEditBy);
         }
 
-        [Fact]
-        public void TransferTakesTheOldBedFromTheAdmissionDropsIconsAndCleansTheVacatedBed()
+        [Theory]
+        [InlineData("TRANSFER", 1)]
+        [InlineData("AUTHORIZED ABSENCE < THAN 96 HOURS", 0)]
+        [InlineData("FROM ASIH", 0)]
+        public void TransferTakesTheOldBedFromTheAdmissionDropsIconsAndCleansTheVacatedBedUnlessAbsenceOrAsih(string movementTypeName, int cleanings)
         {
             var patientId = Admit();
             Store.IconAssociations[Guid.Parse(patientId.extension)] = new List<string> { "ISOLATION" };
             var newBed = Bed("11", ward);
-            Insert(Movement("1001", "2", "TRANSFER", newBed));
+            Insert(Movement("1001", "2", movementTypeName, newBed));
 
             var movement = Store.Movements.Single();
             var oldBed = Store.Beds.Single(b => b.Ien == "10");
             Assert.True(Store.Same(oldBed.Id, movement.OldBedId));
             Assert.True(Store.Same(Store.Beds.Single(b => b.Ien == "11").Id, Store.Admissions.Single().BedId));
             Assert.Empty(Store.IconAssociations);
-            var cleaning = Store.BedCleaningOperations.Single();
-            Assert.Equal("TRA", cleaning.EventType);
-            Assert.True(Store.Same(oldBed.Id, cleaning.BedId));
+            Assert.Equal(cleanings, Store.BedCleaningOperations.Count(o => o.EventType == "TRA" && Store.Same(oldBed.Id, o.BedId)));
         }
 
         [Theory]
