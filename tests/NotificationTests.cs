@@ -45,17 +45,20 @@ namespace BMS.VistaWorker2.Writer.Tests
         [InlineData("DISCH_ORDER", "NEW DISCHARGE ORDER")]
         [InlineData("TRSF_ORDER", "NEW TRANSFER ORDER")]
         [InlineData("ANTIC_DISCH_ORDER", "NEW ANTICIPATED DISCHARGE ORDER")]
-        public void OrderSendsOneMailToTheBedController(string orderType, string subject)
+        [InlineData("ADM_ORDER", "NEW ADMISSION ORDER", false)]
+        public void OrderSendsOneMailToTheBedController(string orderType, string subject, bool withOrder = true)
         {
             SeedFacility();
-            Insert(Order(orderType));
+            var action = Order(orderType);
+            if (!withOrder) action.Order = null;
+            Insert(action);
 
             var message = Mail.ReceivedEmail.Single();
             Assert.Equal(subject, message.Subject);
             Assert.Equal("events@site.test", message.FromAddress.Address);
             Assert.Equal("controller@site.test", To(message));
             Assert.StartsWith("ORDER ID: 55", Body(message));
-            Assert.Contains("3 WEST CLINIC", Body(message));
+            Assert.Contains(withOrder ? "3 WEST CLINIC" : "Location:" + Environment.NewLine, Body(message));
             Assert.Contains("HOUSE,GREGORY", Body(message));
         }
 

@@ -11,7 +11,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
     {
         protected override bool SendEvent(OrderAction entity)
         {
-            UtilsInstance.SendMailNotification(entity, VistaSite.Id, VistATimeZone, entity.OrderType, null, MakePatient(entity.Order.Patient));
+            UtilsInstance.SendMailNotification(entity, VistaSite.Id, VistATimeZone, entity.OrderType, null, MakePatient(entity.Order != null ? entity.Order.Patient : null));
             return true;
         }
 
