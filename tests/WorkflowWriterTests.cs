@@ -192,6 +192,10 @@ namespace BMS.VistaWorker2.Writer.Tests
             Store.Wards.Single().DivisionList = null;
             Insert(new VistA.WaitingList.WaitingListItem { IEN = "3", ScheduledAdmission = ScheduledAdmission() });
             Assert.Equal("FAC1", Store.WaitingListItems[2].FacilityId.extension);
+
+            Store.Wards.Single().DivisionList = new List<Division>();
+            Insert(new VistA.WaitingList.WaitingListItem { IEN = "4", ScheduledAdmission = ScheduledAdmission() });
+            Assert.Equal("FAC1", Store.WaitingListItems[3].FacilityId.extension);
         }
 
         [Fact]

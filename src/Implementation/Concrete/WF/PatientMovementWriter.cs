@@ -69,19 +69,21 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
                     ConvertToUtc(movement);
 
                     AdmissionEvent admission = null;
-                    // A lookup failure is swallowed and handled like a missing admission, so both
-                    // cases end in the same exception below.
+                    Exception lookupError = null;
+                    // A lookup failure is handled like a missing admission, so both cases end in the
+                    // same exception below, which keeps the failure as its inner exception.
                     try
                     {
                         admission = BMSFactory.BedManagerOperationsClientWindows.GetAdmissionEventForPatient(null, movement.VistaSiteId, movement.AdmissionIen, null);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        lookupError = ex;
                     }
                     // Without an admission there is no old bed to compare or clean, so the
                     // movement is rejected instead of being written half-complete.
                     if (admission == null)
-                        throw new Exception(String.Concat("Associated admission with ien ", entity.CurrentAdmissionIen, " was not found."));
+                        throw new Exception(String.Concat("Associated admission with ien ", entity.CurrentAdmissionIen, " was not found."), lookupError);
                     // The old ward and bed come from the stored admission, not the incoming
                     // record. They must be read before CreateMovementEvent, which presumably moves
                     // the admission to the new bed.
@@ -165,15 +167,17 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
                     ConvertToUtc(discharge);
 
                     AdmissionEvent admission = null;
+                    Exception lookupError = null;
                     try
                     {
                         admission = BMSFactory.BedManagerOperationsClientWindows.GetAdmissionEventForPatient(null, discharge.VistaSiteId, discharge.AdmissionIen, null);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        lookupError = ex;
                     }
                     if (admission == null)
-                        throw new Exception(String.Concat("Associated admission with ien ", entity.CurrentAdmissionIen, " was not found."));
+                        throw new Exception(String.Concat("Associated admission with ien ", entity.CurrentAdmissionIen, " was not found."), lookupError);
                     // The discharge always takes its ward and bed from the admission. This
                     // overwrites any bed sent on the record, so the bed that gets cleaned is the
                     // one actually occupied.

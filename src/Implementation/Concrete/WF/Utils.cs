@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -33,16 +34,16 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
         /// added once and never replaced, so later configuration changes are not seen while this
         /// instance lives.
         /// </summary>
-        private Dictionary<string, List<Facility>> facilitiesByVista = new Dictionary<string, List<Facility>>();
-        private Dictionary<string, List<Module>> modulesByFacility = new Dictionary<string, List<Module>>();
-        private Dictionary<string, List<Division>> divisionsByFacility = new Dictionary<string, List<Division>>();
-        private Dictionary<string, FacilitySettings> settingsByFacility = new Dictionary<string, FacilitySettings>();
+        private ConcurrentDictionary<string, List<Facility>> facilitiesByVista = new ConcurrentDictionary<string, List<Facility>>();
+        private ConcurrentDictionary<string, List<Module>> modulesByFacility = new ConcurrentDictionary<string, List<Module>>();
+        private ConcurrentDictionary<string, List<Division>> divisionsByFacility = new ConcurrentDictionary<string, List<Division>>();
+        private ConcurrentDictionary<string, FacilitySettings> settingsByFacility = new ConcurrentDictionary<string, FacilitySettings>();
         private object _lock = new object();
 
         /// <summary>
         /// Loads the facilities for a VistA site, then each facility's modules, divisions and
-        /// settings, but only for keys not already cached. The lock keeps two threads from adding
-        /// the same key, which would make Dictionary.Add throw.
+        /// settings, but only for keys not already cached. The lock keeps two threads from fetching
+        /// the same key; the concurrent caches let other calls read while entries are added.
         /// </summary>
         internal void FillVistaData(II vistaId)
         {
@@ -51,18 +52,18 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
                 // Example: the first call for site "X" fetches its facilities. Later calls reuse
                 // them and only fill per-facility entries that are still missing.
                 if (!facilitiesByVista.ContainsKey(vistaId.extension))
-                    facilitiesByVista.Add(vistaId.extension, EISFactory.InstanceFromWCF.GetFacilities(vistaId).ToList());
+                    facilitiesByVista.TryAdd(vistaId.extension, EISFactory.InstanceFromWCF.GetFacilities(vistaId).ToList());
 
                 foreach (var f in facilitiesByVista[vistaId.extension])
                 {
                     if (!this.modulesByFacility.ContainsKey(f.Id.extension))
-                        this.modulesByFacility.Add(f.Id.extension, FacadeManager.ConfigurationInterface.GetModules(vistaId.root, f.Id).ToList());
+                        this.modulesByFacility.TryAdd(f.Id.extension, FacadeManager.ConfigurationInterface.GetModules(vistaId.root, f.Id).ToList());
 
                     if (!this.divisionsByFacility.ContainsKey(f.Id.extension))
-                        this.divisionsByFacility.Add(f.Id.extension, EISFactory.InstanceFromWCF.GetDivisions(f.Id).ToList());
+                        this.divisionsByFacility.TryAdd(f.Id.extension, EISFactory.InstanceFromWCF.GetDivisions(f.Id).ToList());
 
                     if (!this.settingsByFacility.ContainsKey(f.Id.extension))
-                        this.settingsByFacility.Add(f.Id.extension, FacadeManager.ConfigurationInterface.GetFacilitySettings(f.Id));
+                        this.settingsByFacility.TryAdd(f.Id.extension, FacadeManager.ConfigurationInterface.GetFacilitySettings(f.Id));
                 }
             }
         }

@@ -43,7 +43,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WaitingList
             if (ward != null)
             {
                 var facilityIds = EIS.GetFacilityIdsForWard(ward.Id);
-                if (facilityIds != null) return facilityIds.FirstOrDefault();
+                if (facilityIds != null && facilityIds.Count > 0) return facilityIds.FirstOrDefault();
             }
 
             return EIS.GetFacilities(VistaSite.Id).FirstOrDefault();
