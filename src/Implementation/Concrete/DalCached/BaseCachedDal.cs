@@ -4,7 +4,7 @@ using BMS.ServicesWrapper.EVS;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.DalCached
 {
-    using EIS = BMS.VistaIntegration.Data;
+    using Vista = BMS.VistaIntegration.Data;
     using WF = BMS.Facade.Data;
 
     /// <summary>
@@ -55,7 +55,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.DalCached
             return result;
         }
 
-        public virtual T Get(EIS.IEntity entity)
+        public virtual T Get(Vista.IEntity entity)
         {
             if (cache == null)
             {
@@ -65,7 +65,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.DalCached
             return TryGet(entity.IEN);
         }
 
-        public void Add(EIS.IEntity vistaEntity, T entity)
+        public void Add(Vista.IEntity vistaEntity, T entity)
         {
             Dal.Add(vistaEntity, entity);
             if (cache != null)
@@ -76,7 +76,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.DalCached
             }
         }
 
-        public void Delete(EIS.IEntity vistaEntity, T entity)
+        public void Delete(Vista.IEntity vistaEntity, T entity)
         {
             Dal.Delete(vistaEntity, entity);
             if (cache != null)
@@ -89,7 +89,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.DalCached
         /// Only the inner DAL is updated; the cached object is not replaced, so readers see the new
         /// data only if the same instance was changed.
         /// </summary>
-        public void Update(EIS.IEntity vistaEntity, T entity)
+        public void Update(Vista.IEntity vistaEntity, T entity)
         {
             Dal.Update(vistaEntity, entity);
         }

@@ -9,14 +9,14 @@ using BMS.VistaWorker2.Writer.Implementation.Concrete.DalCached;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
 {
-    using EIS = BMS.VistaIntegration.Data;
+    using Vista = BMS.VistaIntegration.Data;
     using WF = BMS.Facade.Data;
 
     /// <summary>
     /// Writes a clinical-system patient into the bed management patient record; LoadData must run
     /// before translation or comparison because both read the attendingPhysician field it sets.
     /// </summary>
-    public class PatientWriter : BaseEisWriter<EIS.Patient, WF.Patient>
+    public class PatientWriter : BaseEisWriter<Vista.Patient, WF.Patient>
     {
 
         private WF.Person attendingPhysician;
@@ -26,7 +26,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
             Data.SetCacheForTreatingSpecialty();
         }
 
-        protected override void LoadData(EIS.Patient entity)
+        protected override void LoadData(Vista.Patient entity)
         {
             // An attending physician with IEN "-100" is not inserted or updated; the marker object
             // tells later steps to keep whatever physician the record already holds.
@@ -36,16 +36,16 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
             }
             else
             {
-                attendingPhysician = InsertIfNullOrUpdateIfDirty<EIS.NewPerson, WF.Person>(entity.AttendingPhysician);
+                attendingPhysician = InsertIfNullOrUpdateIfDirty<Vista.NewPerson, WF.Person>(entity.AttendingPhysician);
             }
         }
 
-        protected override WF.Patient GetBmsEntity(EIS.Patient entity)
+        protected override WF.Patient GetBmsEntity(Vista.Patient entity)
         {
              return base.GetBmsEntity(entity);
         }
 
-        protected override void TranslateFromVistaToBMS(EIS.Patient entity, WF.Patient bmsEntity)
+        protected override void TranslateFromVistaToBMS(Vista.Patient entity, WF.Patient bmsEntity)
         {
             var vistaGenders = EVS.GetCodes(new ServicesWrapper.EVS.CodeFilterParameters { MaxSelectedCodes = int.MaxValue, VocabularyDomain = Facade.Data.Util.Vocabulary.PatientSex.ToString() });
             var lastNameFirstName = Utilities.SplitPersonFullName(entity.Name);
@@ -60,7 +60,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
             bmsEntity.MiddleName = lastNameFirstName["MiddleName"];
             bmsEntity.SSN = new InfoWorld.HL7.ITS.II("SSN", entity.SocialSecurityNumber);
             bmsEntity.IsVistaValidated = true;
-            bmsEntity.TreatingSpecialty = InsertIfNullOrUpdateIfDirty<EIS.FacilityTreatingSpecialty, InfoWorld.HL7.ITS.CD>(entity.TreatingSpecialty);
+            bmsEntity.TreatingSpecialty = InsertIfNullOrUpdateIfDirty<Vista.FacilityTreatingSpecialty, InfoWorld.HL7.ITS.CD>(entity.TreatingSpecialty);
             bmsEntity.AdmittingDiagnosis = entity.AdmittingDiagnosis;
             bmsEntity.ServiceConnectedPercentage = entity.ServiceConnectedPercentage != null
                                                        ? entity.ServiceConnectedPercentage.ToString() : "";
@@ -101,7 +101,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
         /// Returns true only when no mapped field differs, so the record is written only on a real
         /// change. The name is split the same way as in translation so both sides compare alike.
         /// </summary>
-        protected override bool AreFieldsEqual(EIS.Patient entity, WF.Patient bmsEntity)
+        protected override bool AreFieldsEqual(Vista.Patient entity, WF.Patient bmsEntity)
         {
             var nameData = Utilities.SplitPersonFullName(entity.Name);
             return bmsEntity.FirstName == nameData["FirstName"]
@@ -119,7 +119,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
         /// <summary>
         /// An empty or null list counts as changed, so the first sync always adds this site's IEN.
         /// </summary>
-        private bool CheckPatientIen(WF.Patient bmsEntity, EIS.Patient entity)
+        private bool CheckPatientIen(WF.Patient bmsEntity, Vista.Patient entity)
         {
             if (bmsEntity.IENList == null)
                 return false;
@@ -136,7 +136,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
             return false;
         }
 
-        private static string GetGender(EIS.Patient patient)
+        private static string GetGender(Vista.Patient patient)
         {
             return patient.Sex.HasValue ? patient.Sex.Value.ToString() : null;
         }

@@ -3,14 +3,14 @@ using InfoWorld.HL7.ITS;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EVS
 {
-    using EIS=BMS.VistaIntegration.Data;
+    using Vista = BMS.VistaIntegration.Data;
     using WF = BMS.Facade.Data;
 
     /// <summary>
     /// Keeps medical center divisions in the BM_MEDICAL_CENTER_DIVISION vocabulary under the fixed code system
     /// below, which is used to look them up.
     /// </summary>
-    class MedicalCenterDivisionWriter:BaseEvsWriter<EIS.MedicalCenterDivision>
+    class MedicalCenterDivisionWriter:BaseEvsWriter<Vista.MedicalCenterDivision>
     {
         #region Constructors
         public MedicalCenterDivisionWriter():base(false)

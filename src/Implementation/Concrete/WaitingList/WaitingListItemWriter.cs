@@ -14,17 +14,17 @@ using InfoWorld.HL7.ITS;
 
 namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WaitingList
 {
-    using EIS = BMS.VistaIntegration.Data;
+    using Vista = BMS.VistaIntegration.Data;
     using WF = BMS.Facade.Data;
 
-    class WaitingListItemWriter : BaseWorkFlowWriter<EIS.WaitingList.WaitingListItem>
+    class WaitingListItemWriter : BaseWorkFlowWriter<Vista.WaitingList.WaitingListItem>
     {
         /// <summary>
         /// Picks the facility by priority: first the one whose MedicalCenterID matches the division
         /// code, ignoring case, then the first facility for the ward, then the first facility of
         /// the site. It returns null if none of these exist.
         /// </summary>
-        private WF.Facility GetFacility(EIS.ScheduledAdmission wfScheduledAdmission, WF.Ward ward, CD vistaMedicalDivision)
+        private WF.Facility GetFacility(Vista.ScheduledAdmission wfScheduledAdmission, WF.Ward ward, CD vistaMedicalDivision)
         {
             if (vistaMedicalDivision != null && !string.IsNullOrEmpty(vistaMedicalDivision.code))
             {
@@ -53,15 +53,15 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WaitingList
         /// Creates a waiting-list item from a scheduled admission. It always returns true; a
         /// failure in the workflow call surfaces as an exception, so no log entry is saved.
         /// </summary>
-        protected override bool SendEvent(EIS.WaitingList.WaitingListItem entity)
+        protected override bool SendEvent(Vista.WaitingList.WaitingListItem entity)
         {
-            EIS.ScheduledAdmission scheduledAdmission = entity.ScheduledAdmission;
+            Vista.ScheduledAdmission scheduledAdmission = entity.ScheduledAdmission;
 
             // Each lookup is inserted or refreshed first, so the item refers to records that
             // already exist.
-            WF.Ward ward = InsertIfNullOrUpdateIfDirty<EIS.WardLocation, WF.Ward>(scheduledAdmission.Ward);
-            CD specialty = InsertIfNullOrUpdateIfDirty<EIS.FacilityTreatingSpecialty, CD>(scheduledAdmission.TreatingSpecialty);
-            CD medicalCenterDivision = InsertIfNullOrUpdateIfDirty<EIS.MedicalCenterDivision, CD>(scheduledAdmission.MedicalCenterDivision);
+            WF.Ward ward = InsertIfNullOrUpdateIfDirty<Vista.WardLocation, WF.Ward>(scheduledAdmission.Ward);
+            CD specialty = InsertIfNullOrUpdateIfDirty<Vista.FacilityTreatingSpecialty, CD>(scheduledAdmission.TreatingSpecialty);
+            CD medicalCenterDivision = InsertIfNullOrUpdateIfDirty<Vista.MedicalCenterDivision, CD>(scheduledAdmission.MedicalCenterDivision);
             var wLI = new WF.WaitingListItem();
             IList<CD> vistaCodes = EVS.GetCodes(new CodeFilterParameters { VocabularyDomain = Vocabulary.WaitingAreaType.ToString(), MaxSelectedCodes = int.MaxValue });
             // The item is left without a waiting area if the vocabulary has no
@@ -90,7 +90,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WaitingList
             return true;
         }
 
-        protected override VistaIntegrationLog MakeLog(EIS.WaitingList.WaitingListItem entity)
+        protected override VistaIntegrationLog MakeLog(Vista.WaitingList.WaitingListItem entity)
         {
             return VistaIntegrationLogFactory.MakeWaitingListLog(entity);
         }
