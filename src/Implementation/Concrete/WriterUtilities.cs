@@ -11,7 +11,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete
     /// </summary>
     public static class WriterUtilities
     {
-        private static readonly MethodInfo writeGenericFaultExceptionDetailMethodInfo = typeof(WriterUtilities).GetMethod("GetGenericFaultExceptionDetail", BindingFlags.Static | BindingFlags.NonPublic);
+        private static readonly MethodInfo getGenericFaultExceptionDetailMethodInfo = typeof(WriterUtilities).GetMethod("GetGenericFaultExceptionDetail", BindingFlags.Static | BindingFlags.NonPublic);
 
         public const char Delimiter = '_';
 
@@ -22,7 +22,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete
         public static object GetDetail(FaultException faultException)
         {
             var faultExceptionType = faultException.GetType();
-            return writeGenericFaultExceptionDetailMethodInfo.MakeGenericMethod(faultExceptionType.GetGenericArguments()).Invoke(null, new object[] { faultException });
+            return getGenericFaultExceptionDetailMethodInfo.MakeGenericMethod(faultExceptionType.GetGenericArguments()).Invoke(null, new object[] { faultException });
         }
 
         private static object GetGenericFaultExceptionDetail<T>(FaultException faultException)

@@ -24,7 +24,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
         private bool bedUnavailableHasChanged;
         private List<Ward> entityWards;
 
-        private bool EmtpyWards(RoomBed bed)
+        private bool EmptyWards(RoomBed bed)
         {
             if (bed.WardsWhichCanAssign != null && bed.WardsWhichCanAssign.Count > 0) return false;
             return true;
@@ -38,13 +38,13 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
         {
             var bmsEntity = base.GetBmsEntity(entity);
 
-            if (EmtpyWards(entity) && bmsEntity == null)
+            if (EmptyWards(entity) && bmsEntity == null)
             {
                 throw new WriterException(entity, String.Format("Bed {0} has no wards", entity.Name));
             }
             // Wards are upserted here as a side effect of the lookup, and the list is kept for
             // translation and comparison.
-            entityWards = GetWardsWhitchCanAssign(entity);
+            entityWards = GetWardsWhichCanAssign(entity);
 
             return bmsEntity;
         }
@@ -52,7 +52,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
         /// <summary>
         /// The null check looks at WardsWhichCanAssign, but the projection reads Wards.
         /// </summary>
-        private List<Ward> GetWardsWhitchCanAssign(RoomBed entity)
+        private List<Ward> GetWardsWhichCanAssign(RoomBed entity)
         {
             if (entity.WardsWhichCanAssign == null) return new List<Ward>();
             var wards = entity.Wards

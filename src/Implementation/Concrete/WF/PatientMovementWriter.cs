@@ -133,7 +133,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
                 {
                     // Specialty transfers change only the treating specialty, so they do not touch
                     // beds, icons or cleaning.
-                    var st = new dataContract.SpecialtyTransfer()
+                    var specialtyTransfer = new dataContract.SpecialtyTransfer()
                     {
                         Id = new II(currentDomain),
                         Ien = entity.IEN,
@@ -145,8 +145,8 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
                         EnteredById = MakePerson(entity.EnteredBy),
                         AdmissionIen = entity.CurrentAdmissionIen
                     };
-                    ConvertToUtc(st);
-                    BMSFactory.BedManagerOperationsClientWindows.CreateSpecialtyTransfer(st);
+                    ConvertToUtc(specialtyTransfer);
+                    BMSFactory.BedManagerOperationsClientWindows.CreateSpecialtyTransfer(specialtyTransfer);
                     Logger.LogFormat(BmsLogger.Level.Info, "Create specialty transfer event for patient {0} with succes", entity.Patient.Name);
                     return true;
                 }

@@ -20,7 +20,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
             // Each lookup inserts the ward, specialty or division when it is missing, or updates
             // it when it changed, so the ids placed on the contract below exist first. The ward
             // result may be null, and WardId is then null.
-            var visitDiagnosis = InsertIfNullOrUpdateIfDirty<WardLocation, Ward>(entity.Ward);
+            var ward           = InsertIfNullOrUpdateIfDirty<WardLocation, Ward>(entity.Ward);
             var specialty      = InsertIfNullOrUpdateIfDirty<FacilityTreatingSpecialty, InfoWorld.HL7.ITS.CD>(entity.TreatingSpecialty);
             var division       = InsertIfNullOrUpdateIfDirty<MedicalCenterDivision, InfoWorld.HL7.ITS.CD>(entity.MedicalCenterDivision);
             var domain         = SecurityFactory.InstanceWindows.GetCurrentDomain();
@@ -29,7 +29,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
                     Id                   = new InfoWorld.HL7.ITS.II(domain,null),
                     Diagnosis            = entity.AdmittingDiagnosis,
                     CanceledDate         = entity.DateTimeCancelled,
-                    WardId               = visitDiagnosis == null ? null : visitDiagnosis.Id,
+                    WardId               = ward == null ? null : ward.Id,
                     IEN                  = entity.IEN,
                     LOSExpected          = entity.LengthOfStayExpected ?? 0,
                     PatientId            = MakePatient(entity.Patient),

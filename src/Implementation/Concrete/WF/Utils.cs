@@ -462,14 +462,14 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
                         string sender = settingsByFacility[d.Facility.Id.extension].EventMailSender;
                         string emailAddress = string.Empty;
 
-                        foreach (var no in notifications)
+                        foreach (var notification in notifications)
                         {
-                            if (no.Name.Equals(orderType))
+                            if (notification.Name.Equals(orderType))
                             {
                                 // Only the first notification whose Name equals the order type
                                 // counts. If its bed-controller flag is not "Yes", the loop stops
                                 // and no address is added, even when a later entry would match.
-                                if (no.BedControllerNotification.code != "Yes") { break; } emailAddress += (string.IsNullOrEmpty(emailAddress) ? "" : ",") + no.BedControllerEmailAddress; break;
+                                if (notification.BedControllerNotification.code != "Yes") { break; } emailAddress += (string.IsNullOrEmpty(emailAddress) ? "" : ",") + notification.BedControllerEmailAddress; break;
                             }
                         }
 
@@ -499,7 +499,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
         {
             List<Module> modules = new List<Module>();
             {
-                List<Facility> tempFacilities = new List<Facility>();
+                List<Facility> excludedFacilities = new List<Facility>();
                 string flagCode = null;
                 switch (orderType)
                 {
@@ -532,15 +532,15 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WF
                             // excluded. Order types that are not in the switch, such as
                             // "BED_SWITCH", leave the list unchanged.
                             if (modules.Where(a => a.Code.Equals(flagCode, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault().CurrentlyInUse.code.Equals("No", StringComparison.InvariantCultureIgnoreCase))
-                                tempFacilities.Add(f);
+                                excludedFacilities.Add(f);
                         }
                     }
                 }
 
                 // Example: with facilities A, B and C, where B's module is "No", the result is A
                 // and C, matched by id extension.
-                if (tempFacilities != null && tempFacilities.Count > 0)
-                    return facilities.Where(a => !tempFacilities.Select(b => b.Id.extension).Contains(a.Id.extension)).ToList();
+                if (excludedFacilities != null && excludedFacilities.Count > 0)
+                    return facilities.Where(a => !excludedFacilities.Select(b => b.Id.extension).Contains(a.Id.extension)).ToList();
             }
 
             return facilities;

@@ -24,7 +24,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WaitingList
         /// code, ignoring case, then the first facility for the ward, then the first facility of
         /// the site. It returns null if none of these exist.
         /// </summary>
-        private WF.Facility GetFacility(Vista.ScheduledAdmission wfScheduledAdmission, WF.Ward ward, CD vistaMedicalDivision)
+        private WF.Facility GetFacility(Vista.ScheduledAdmission scheduledAdmission, WF.Ward ward, CD vistaMedicalDivision)
         {
             if (vistaMedicalDivision != null && !string.IsNullOrEmpty(vistaMedicalDivision.code))
             {
@@ -42,8 +42,8 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WaitingList
 
             if (ward != null)
             {
-                var facilityIds = EIS.GetFacilityIdsForWard(ward.Id);
-                if (facilityIds != null && facilityIds.Count > 0) return facilityIds.FirstOrDefault();
+                var wardFacilities = EIS.GetFacilityIdsForWard(ward.Id);
+                if (wardFacilities != null && wardFacilities.Count > 0) return wardFacilities.FirstOrDefault();
             }
 
             return EIS.GetFacilities(VistaSite.Id).FirstOrDefault();
@@ -62,31 +62,31 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.WaitingList
             WF.Ward ward = InsertIfNullOrUpdateIfDirty<Vista.WardLocation, WF.Ward>(scheduledAdmission.Ward);
             CD specialty = InsertIfNullOrUpdateIfDirty<Vista.FacilityTreatingSpecialty, CD>(scheduledAdmission.TreatingSpecialty);
             CD medicalCenterDivision = InsertIfNullOrUpdateIfDirty<Vista.MedicalCenterDivision, CD>(scheduledAdmission.MedicalCenterDivision);
-            var wLI = new WF.WaitingListItem();
+            var waitingListItem = new WF.WaitingListItem();
             IList<CD> vistaCodes = EVS.GetCodes(new CodeFilterParameters { VocabularyDomain = Vocabulary.WaitingAreaType.ToString(), MaxSelectedCodes = int.MaxValue });
             // The item is left without a waiting area if the vocabulary has no
             // "NATIONAL_SCHEDULED_ADMISSIONS" code.
-            wLI.WaitingArea = vistaCodes.FirstOrDefault(cd => cd.code == "NATIONAL_SCHEDULED_ADMISSIONS");
+            waitingListItem.WaitingArea = vistaCodes.FirstOrDefault(cd => cd.code == "NATIONAL_SCHEDULED_ADMISSIONS");
 
             string domain = SecurityFactory.InstanceWindows.GetCurrentDomain();
-            wLI.Id = new II(domain, null);
-            wLI.Patient = MakeWfPatient(scheduledAdmission.Patient);
-            wLI.RequestedBedDate = scheduledAdmission.ReservationDateTime;
-            wLI.Facility = GetFacility(scheduledAdmission, ward, medicalCenterDivision);
-            wLI.Problem = scheduledAdmission.AdmittingDiagnosis;
-            if (scheduledAdmission.WardLocationId != null) wLI.TypeOfBedWard = ward.Name;
+            waitingListItem.Id = new II(domain, null);
+            waitingListItem.Patient = MakeWfPatient(scheduledAdmission.Patient);
+            waitingListItem.RequestedBedDate = scheduledAdmission.ReservationDateTime;
+            waitingListItem.Facility = GetFacility(scheduledAdmission, ward, medicalCenterDivision);
+            waitingListItem.Problem = scheduledAdmission.AdmittingDiagnosis;
+            if (scheduledAdmission.WardLocationId != null) waitingListItem.TypeOfBedWard = ward.Name;
             // When both are present, the specialty display name overrides the ward name.
-            if (specialty != null) wLI.TypeOfBedWard = specialty.displayName;
+            if (specialty != null) waitingListItem.TypeOfBedWard = specialty.displayName;
 
-            wLI.VistaSite = VistaSite;
+            waitingListItem.VistaSite = VistaSite;
             // Dates from the source are converted to UTC first. The creation and request stamps
             // are set afterwards as UTC, so they are not converted a second time.
-            ConvertToUtc(wLI);
-            wLI.CreationDate = DateTime.UtcNow;
-            wLI.RequestedDate = DateTime.UtcNow;
-            WFFactory.WaitingListFlowClientWindows.CreateWaitingListItem(wLI);
+            ConvertToUtc(waitingListItem);
+            waitingListItem.CreationDate = DateTime.UtcNow;
+            waitingListItem.RequestedDate = DateTime.UtcNow;
+            WFFactory.WaitingListFlowClientWindows.CreateWaitingListItem(waitingListItem);
 
-            Logger.LogFormat(BmsLogger.Level.INFO, "Create Waiting List Item for patient {0}, {1} {2} with succes", wLI.Patient.LastName,wLI.Patient.FirstName,wLI.Patient.MiddleName);
+            Logger.LogFormat(BmsLogger.Level.INFO, "Create Waiting List Item for patient {0}, {1} {2} with succes", waitingListItem.Patient.LastName,waitingListItem.Patient.FirstName,waitingListItem.Patient.MiddleName);
             return true;
         }
 
