@@ -59,12 +59,12 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete
             where E : class, IEntity
         {
             if (entity == null) return null;
-            var dalT = this.Data.WriterManager.MakeEntityWriter<E>(false);
-            var baseEs = dalT as BaseEisWriter<E, B>;
-            if (baseEs == null) throw new InvalidOperationException();
+            var writer = this.Data.WriterManager.MakeEntityWriter<E>(false);
+            var baseEisWriter = writer as BaseEisWriter<E, B>;
+            if (baseEisWriter == null) throw new InvalidOperationException();
             // The child writer is disposed after this one call, so a fresh writer is built for
             // each related entity.
-            using (var baseEisWriter = baseEs)
+            using (baseEisWriter)
             {
                 return baseEisWriter.InsertOrUpdate(entity);
             }
@@ -218,7 +218,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete
         /// </summary>
         protected void ConvertToUtc<E>(E entity) where E : class
         {
-            TimeZoneUtil.ConvertObjectDates((object)entity, false, VistATimeZone);
+            TimeZoneUtil.ConvertObjectDates(entity, false, VistATimeZone);
         }
 
         public virtual void Dispose()

@@ -27,8 +27,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete
 
         private static object GetGenericFaultExceptionDetail<T>(FaultException faultException)
         {
-            var faultException1 = (FaultException<T>)faultException;
-            return faultException1.Detail;
+            return ((FaultException<T>)faultException).Detail;
         }
 
         public static bool VistAEqual(string vistA, CD cd)

@@ -56,7 +56,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
             {
                 bedUnavailable = BMOperationsTranslator.ToFacadeContract(BMSFactory.BedManagerOperationsClientWindows.GetBedUnavailable(null, bmsEntity.Id));
             }
-            catch (FaultException< EntityNotFoundException> exception)
+            catch (FaultException< EntityNotFoundException>)
             {
                 bedUnavailable = null;
             }

@@ -152,7 +152,7 @@ namespace BMS.VistaWorker2.Writer.Implementation.Concrete.EIS
             if (specialty == null || string.IsNullOrEmpty(treatingSpecialtyId)) return false;
             // Stored specialty codes are the site code and the IEN joined by an underscore; for
             // example site "500" and specialty "12" give "500_12".
-            return specialty.code == (VistaSite.Code + "_" + treatingSpecialtyId);
+            return specialty.code == WriterUtilities.MakeCDCode(VistaSite.Code, treatingSpecialtyId);
         }
 
         protected override IEntityDal<WF.Patient> Dal
